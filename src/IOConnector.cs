@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
+using System.Text;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace ib_connector.messages
+{
+    internal class IOConnector
+    {
+        private readonly Subject<dynamic> inMessages = new Subject<dynamic>();
+        private Stream input;
+
+        public void StartListening()
+        {
+            input = Console.OpenStandardInput();
+            var buffer = new byte[1024];
+            int bytesRead;
+
+            // Blocks until input arrives, and returns only when the stream ends.
+            while (input.CanRead && (bytesRead = input.Read(buffer, 0, buffer.Length)) > 0)
+            {
+                var received = new byte[bytesRead];
+                Buffer.BlockCopy(buffer, 0, received, 0, bytesRead);
+
+                // Each read chunk is decoded on its own, so a message split across two reads
+                // arrives as two fragments.
+                var str = Encoding.UTF8.GetString(received).TrimEnd('\r', '\n');
+                var responses = str.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+
+                foreach (var response in responses)
+                {
+                    dynamic obj;
+                    try
+                    {
+                        obj = JsonConvert.DeserializeObject<dynamic>(response);
+                        inMessages.OnNext(obj);
+                    }
+                    catch (Exception e)
+                    {
+                        // Parse or handler failures are rethrown and end the read loop.
+                        throw new Exception("ERROR PARSING JSON:" + response, e);
+                    }
+                }
+
+                Console.Out.Flush();
+            }
+        }
+
+        public void StopListening()
+        {
+            if (input != null)
+                input.Close();
+        }
+
+        public void SimulateInput(string payload)
+        {
+            dynamic obj = JsonConvert.DeserializeObject<dynamic>(payload);
+            inMessages.OnNext(obj);
+        }
+
+        public void Send(IBOutMsg msg)
+        {
+            var json = JsonConvert.SerializeObject(msg);
+            // A JObject is needed here so the type property can be added.
+            JObject jsonObj = JsonConvert.DeserializeObject<dynamic>(json);
+
+            var typeStr = msg.GetType().Name.ToLower();
+
+            // The type tag is the lowercased class name, mirroring how On<T> matches incoming
+            // messages.
+            jsonObj.Add("type", new JValue(typeStr));
+
+            var jsonStr = JsonConvert.SerializeObject(jsonObj);
+
+            Console.WriteLine(jsonStr);
+        }
+
+        public IDisposable On<T>(Action<T> callback) where T : IBInMsg
+        {
+            var msgType = typeof(T).Name.ToLower();
+
+            // Matching is case-insensitive on the "type" field against the lowercased class name,
+            // so a message without a "type" property fails here at runtime. Each match is
+            // converted to T through a JSON round trip.
+            return inMessages
+                .Where( obj => obj.type.Value.ToLower() == msgType )
+                .Select(obj => JsonConvert.SerializeObject(obj))
+                .Select(json => JsonConvert.DeserializeObject<T>(json))
+                .Do(msg => callback(msg))
+                .Subscribe();
+        }
+    }
+}
