@@ -17,17 +17,20 @@ namespace ib_connector.messages
         {
             input = Console.OpenStandardInput();
             var buffer = new byte[1024];
+            var pending = new MemoryStream();
             int bytesRead;
 
             // Blocks until input arrives, and returns only when the stream ends.
             while (input.CanRead && (bytesRead = input.Read(buffer, 0, buffer.Length)) > 0)
             {
-                var received = new byte[bytesRead];
-                Buffer.BlockCopy(buffer, 0, received, 0, bytesRead);
+                pending.Write(buffer, 0, bytesRead);
+                var received = pending.ToArray();
+                var end = Array.LastIndexOf(received, (byte)'\n') + 1;
+                pending.SetLength(0);
+                pending.Write(received, end, received.Length - end);
 
-                // Each read chunk is decoded on its own, so a message split across two reads
-                // arrives as two fragments.
-                var str = Encoding.UTF8.GetString(received).TrimEnd('\r', '\n');
+                // Only complete lines are decoded; the bytes after the last '\n' wait for the next read.
+                var str = Encoding.UTF8.GetString(received, 0, end).TrimEnd('\r', '\n');
                 var responses = str.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
 
                 foreach (var response in responses)

@@ -1,0 +1,6 @@
+namespace ib_connector.messages
+{
+    internal interface IBInMsg
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace ib_connector.messages
+{
+    internal class Stop : IBInMsg
+    {
+    }
+}
