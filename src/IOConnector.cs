@@ -24,6 +24,9 @@ namespace ib_connector.messages
             while (input.CanRead && (bytesRead = input.Read(buffer, 0, buffer.Length)) > 0)
             {
                 pending.Write(buffer, 0, bytesRead);
+                if (Array.IndexOf(buffer, (byte)'\n', 0, bytesRead) < 0)
+                    continue;
+
                 var received = pending.ToArray();
                 var end = Array.LastIndexOf(received, (byte)'\n') + 1;
                 pending.SetLength(0);
