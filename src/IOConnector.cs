@@ -20,9 +20,12 @@ namespace ib_connector.messages
             var pending = new MemoryStream();
             int bytesRead;
 
-            // Blocks until input arrives, and returns only when the stream ends.
-            while (input.CanRead && (bytesRead = input.Read(buffer, 0, buffer.Length)) > 0)
+            // Blocks until input arrives, and returns only when the stream ends; bytes still
+            // pending then are ended as a last line.
+            while (input.CanRead && ((bytesRead = input.Read(buffer, 0, buffer.Length)) > 0 || pending.Length > 0))
             {
+                if (bytesRead == 0)
+                    buffer[bytesRead++] = (byte)'\n';
                 pending.Write(buffer, 0, bytesRead);
                 if (Array.IndexOf(buffer, (byte)'\n', 0, bytesRead) < 0)
                     continue;

@@ -33,6 +33,15 @@ namespace ib_connector.Tests
         }
 
         [Fact]
+        public void LastMessageWithoutLineBreakIsHandledWhenInputEnds()
+        {
+            var process = Start("{\"type\":\"stop\"}");
+            process.StandardInput.Close();
+            Assert.Equal("{\"type\":\"stopped\"}", process.StandardOutput.ReadLine());
+            Assert.True(process.WaitForExit(10000));
+        }
+
+        [Fact]
         public void MalformedMessageEndsTheProgramWithAnError()
         {
             var process = Start("{\"type\":\"stop\"\r\n");
